@@ -38,13 +38,13 @@ namespace TestdocViewer
             EventAggregator = eventAggregator;
             Configuration = configuration;
 
-            // ValidOnly, UnratedOnly and any unknown value all mean unrated only; only AllTests
+            // AskUser, ShowOnlyNonEval and any unknown value all mean unrated only; only ShowAll
             // turns the filter off.
             switch (configuration.ShowNonEvalOnly)
             {
-                case eShowNonEvalOnlyType.ValidOnly: UnratedOnly = true; break;
-                case eShowNonEvalOnlyType.UnratedOnly: UnratedOnly = true; break;
-                case eShowNonEvalOnlyType.AllTests: UnratedOnly = false; break;
+                case eShowNonEvalOnlyType.AskUser: UnratedOnly = true; break;
+                case eShowNonEvalOnlyType.ShowOnlyNonEval: UnratedOnly = true; break;
+                case eShowNonEvalOnlyType.ShowAll: UnratedOnly = false; break;
                 default: UnratedOnly = true; break;
             }
 

@@ -55,9 +55,9 @@ namespace TestdocViewer
             // worker thread. That Poll sees LatestTestId as 0 and reloads the whole list.
             switch (Configuration.ShowNonEvalOnly)
             {
-                case eShowNonEvalOnlyType.ValidOnly: UnratedOnly = true; break;
-                case eShowNonEvalOnlyType.UnratedOnly: UnratedOnly = true; break;
-                case eShowNonEvalOnlyType.AllTests: UnratedOnly = false; break;
+                case eShowNonEvalOnlyType.AskUser: UnratedOnly = true; break;
+                case eShowNonEvalOnlyType.ShowOnlyNonEval: UnratedOnly = true; break;
+                case eShowNonEvalOnlyType.ShowAll: UnratedOnly = false; break;
                 default: UnratedOnly = true; break;
             }
 

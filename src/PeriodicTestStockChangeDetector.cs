@@ -53,9 +53,9 @@ namespace TestdocViewer
 
             switch (configuration.ShowNonEvalOnly)
             {
-                case eShowNonEvalOnlyType.ValidOnly: UnratedOnly = true; break;
-                case eShowNonEvalOnlyType.UnratedOnly: UnratedOnly = true; break;
-                case eShowNonEvalOnlyType.AllTests: UnratedOnly = false; break;
+                case eShowNonEvalOnlyType.AskUser: UnratedOnly = true; break;
+                case eShowNonEvalOnlyType.ShowOnlyNonEval: UnratedOnly = true; break;
+                case eShowNonEvalOnlyType.ShowAll: UnratedOnly = false; break;
                 default: UnratedOnly = true; break;
             }
 

@@ -115,11 +115,11 @@ namespace TestdocViewer
 
             switch (Configuration.DBConnectType)
             {
-                case eDBConnectType.LocalAdapter:
+                case eDBConnectType.Direct:
                     DataServiceAdapterFactory = new IntactLocalDataServiceAdapterFactory(imageDataAccessMode, imageFolder);
                     break;
 
-                case eDBConnectType.RemoteServer:
+                case eDBConnectType.Remote:
                     DataServiceAdapterFactory = new IntactRemoteDataServiceAdapterFactory();
                     break;
 
@@ -133,16 +133,16 @@ namespace TestdocViewer
             // The HashSet holds one update detector at most; an unrecognised ResultListUpdateType
             // adds none, leaving only the list provider and toolbar controller.
             var initialized = new HashSet<IInitializable>();
-            if (Configuration.ResultListUpdateType == eResultListUpdateType.Completion)
+            if (Configuration.ResultListUpdateType == eResultListUpdateType.PeriodicallyAddOnly)
                 initialized.Add(new PeriodicTestCompletionDetector(EventAggregator, DatabaseService, Configuration));
-            else if (Configuration.ResultListUpdateType == eResultListUpdateType.Dispo)
+            else if (Configuration.ResultListUpdateType == eResultListUpdateType.PeriodicallyAddAndDel)
                 initialized.Add(new PeriodicTestStockChangeDetector(EventAggregator, DatabaseService, Configuration));
-            else if (Configuration.ResultListUpdateType == eResultListUpdateType.Passive)
+            else if (Configuration.ResultListUpdateType == eResultListUpdateType.RemoteAddOnly)
                 initialized.Add(new PassiveTestCompletionDetector(EventAggregator, DatabaseService, Configuration));
 
             initialized.Add(new InitialTestListProvider(EventAggregator, Configuration, DatabaseService));
 
-            if (Configuration.InputValidationType == eInputValidationType.ReasonBC)
+            if (Configuration.InputValidationType == eInputValidationType.BarcodeAndReason)
                 initialized.Add(new ReasonBCToolbarButtonStateController(EventAggregator, AppService, Configuration));
             else
                 initialized.Add(new DefaultToolbarButtonStateController(EventAggregator, Configuration));
@@ -307,7 +307,7 @@ namespace TestdocViewer
                     // below, since each of them receives it.
                     AppService = GetAnInstanceOf<IApplicationService>();
 
-                    if (Configuration.InputValidationType == eInputValidationType.ReasonBC)
+                    if (Configuration.InputValidationType == eInputValidationType.BarcodeAndReason)
                         EvaluationValidator = new ReasonToolbarEvalButtonValidator(EventAggregator, AppService, LanguageReader);
                     else
                         EvaluationValidator = new DefaultToolbarEvalButtonValidator();
@@ -321,7 +321,7 @@ namespace TestdocViewer
 
                     PrintModel = new PrintModel(AppService, Configuration, LanguageReader, DrawElement, LayerCollection, userInfoPanels, chartMatrix, chartGraph);
 
-                    var navigationPanels = (Configuration.NavigationStyle == eNavigationStyle.Card) ?
+                    var navigationPanels = (Configuration.NavigationStyle == eNavigationStyle.ComboBoxes) ?
                         ObjectFactory.SupplyNavigationPanel(EventAggregator, LayoutFeatures, Configuration, LanguageReader, AppService)
                         : ObjectFactory.SupplyTabbedNavigationPanel(EventAggregator, LayoutFeatures, Configuration, LanguageReader, AppService);
 
@@ -390,7 +390,7 @@ namespace TestdocViewer
 
         
         [STAThread]
-        static void Main()
+        static void Main(string[] args)
         {
             // The Global\ prefix makes the mutex span all sessions on the machine, so a second
             // instance is refused even under another logged-in user.
@@ -433,6 +433,10 @@ namespace TestdocViewer
                     }
 
                     InstanceProvider.HasArchiving = true;
+
+                    // An optional first argument names the appSettings section to switch to.
+                    if (args.Length > 0)
+                        SwitchAppSettings(args[0]);
 
                     // A Form is created here before Bootstrap, which installs the Windows Forms
                     // SynchronizationContext on this thread; without it Bootstrap throws at its
