@@ -114,13 +114,10 @@ namespace TestdocViewer
             Publish();
         }
 
-        /// <summary>
-        /// Unlike the other handlers, this does not publish. The new value takes effect only at the
-        /// next Publish call from another event.
-        /// </summary>
         private void OnPendingChangesChanged(PendingChangesDto pcd)
         {
             HasPendingChanges = pcd.HasChanges;
+            Publish();
         }
 
         private void Publish()
