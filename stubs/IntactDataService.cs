@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
-using System.Linq;
 using System.Xml.Serialization;
 using IntactDataService.Parameters.Contracts;
 using IntactDataService.Parameters.Contracts.Initialization;
@@ -97,11 +96,17 @@ namespace IntactDataService.Common
 
         public IEnumerable<long> GetTestIds()
         {
-            long id = 0;
-            return Directory.GetFiles(Folder, "*.xml")
-                .Where(f => long.TryParse(Path.GetFileNameWithoutExtension(f), out id))
-                .Select(f => long.Parse(Path.GetFileNameWithoutExtension(f)))
-                .ToList();
+            var ids = new List<long>();
+            foreach (var file in Directory.GetFiles(Folder, "*.xml"))
+            {
+                long id;
+                if (long.TryParse(Path.GetFileNameWithoutExtension(file), out id))
+                {
+                    ids.Add(id);
+                }
+            }
+
+            return ids;
         }
 
         public Test LoadTest(long testId)
