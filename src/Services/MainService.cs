@@ -23,7 +23,6 @@ namespace TestdocViewer.Services
             if (database == null) throw new ArgumentNullException("database");
 
             EventAggregator = eventAggregator;
-            Configuration = configuration;
             Database = database;
         }
 
@@ -32,7 +31,6 @@ namespace TestdocViewer.Services
         #region Properties
 
         private IEventAggregator EventAggregator { get; set; }
-        private IConfiguration Configuration { get; set; }
         private IIntactDatabase Database { get; set; }
         private Test LoadedTest { get; set; }
         private long? ForcedTestId { get; set; }
