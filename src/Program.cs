@@ -638,9 +638,8 @@ namespace TestdocViewer
                 }
                 else
                 {
-                    // With no user infos at all, indexing element 0 throws before the log lines
-                    // below run.
-                    returned["Barcode"] = test.UserInfos[0].Value;
+                    // With no user infos at all, the barcode becomes "ND" too.
+                    returned["Barcode"] = test.UserInfos.Count() > 0 ? test.UserInfos[0].Value : "ND";
                     returned["TestID"] = "ND";
                     returned["SceltaAt"] = "ND";
                 }
@@ -701,7 +700,7 @@ namespace TestdocViewer
         }
 
         /// <summary>
-        /// Any failure, including opening the connection, is shown in two message boxes and
+        /// Any failure, including opening the connection, is logged, shown in two message boxes and
         /// swallowed; the caller never learns the call failed.
         /// </summary>
         public void ExecuteProcedure(string procedureName, SqlParameter[] parameters)
@@ -719,6 +718,7 @@ namespace TestdocViewer
             }
             catch (Exception e)
             {
+                Logger.Log.AddCritical(e.ToString());
                 MessageBox.Show("Errore durante l'esecuzione della stored procedure");
                 MessageBox.Show("Dettagli: " + e.Message);
             }

@@ -214,6 +214,9 @@ namespace TestdocViewer.Tests
             data = args.GetData();
             Assert.Equal("ND", data["TestID"]);
             Assert.Equal("ND", data["SceltaAt"]);
+
+            args["Result"] = ViewerSession.NewTest(7, eTestRating.Bad);
+            Assert.Equal("ND", args.GetData()["Barcode"]);
         }
     }
 }
