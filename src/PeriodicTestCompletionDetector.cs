@@ -101,18 +101,21 @@ namespace TestdocViewer
         }
 
         /// <summary>
-        /// Sets the high mark from the initial stock; the largest element of the sorted set is the
-        /// newest ID.
+        /// Sets the high mark from the initial stock under the poll's lock; the largest element of
+        /// the sorted set is the newest ID.
         /// </summary>
         void OnInitializedTestStock(TestStockChangesDto tscd)
         {
-            LatestTestId = -1;
-            SortedSet<long> tids = new SortedSet<long>(tscd.AddedResults);
-            if (tids.Count > 0) LatestTestId = tids.Max;
+            lock (this)
+            {
+                LatestTestId = -1;
+                SortedSet<long> tids = new SortedSet<long>(tscd.AddedResults);
+                if (tids.Count > 0) LatestTestId = tids.Max;
 
-            EventAggregator.GetEvent<TestStockChangedEvent>().Publish(new TestStockChangesDto(tids, new SortedSet<long>(), true));
+                EventAggregator.GetEvent<TestStockChangedEvent>().Publish(new TestStockChangesDto(tids, new SortedSet<long>(), true));
 
-            IsInitialized = true;
+                IsInitialized = true;
+            }
         }
 
         private IIntactDatabase DataService { get; set; }
@@ -155,13 +158,19 @@ namespace TestdocViewer
         public IDisposable Initialize()
         {
             // Each pass polls and then waits PollingTimeout. Cancelling makes Delay(...).Wait()
-            // throw, which ends the loop. An exception thrown by Poll also ends the task, and
-            // polling stops.
+            // throw, which ends the loop.
             PollTask = System.Threading.Tasks.TaskEx.Run(() =>
             {
                 while (true)
                 {
-                    Poll();
+                    try
+                    {
+                        Poll();
+                    }
+                    catch (Exception e)  // a failed poll is logged, and the next one runs as usual
+                    {
+                        Logger.Log.AddWarning(e.ToString());
+                    }
                     System.Threading.Tasks.TaskEx.Delay(IntervalTime, CancelToken).Wait();
                 }
             }, CancelToken);
@@ -250,6 +259,8 @@ namespace TestdocViewer
             {
                 if (disposing)
                 {
+                    EventAggregator.GetEvent<RatingFilterChangedEvent>().Unsubscribe(OnRatingFilterChanged);
+                    EventAggregator.GetEvent<InitializedTestStockEvent>().Unsubscribe(OnInitializedTestStock);
                     if (PollTask != null)
                     {
                         try

@@ -151,7 +151,14 @@ namespace TestdocViewer
             {
                 while (true)
                 {
-                    Poll();
+                    try
+                    {
+                        Poll();
+                    }
+                    catch (Exception e)  // a failed poll is logged, and the next one runs as usual
+                    {
+                        Logger.Log.AddWarning(e.ToString());
+                    }
                     System.Threading.Tasks.TaskEx.Delay(IntervalTime, CancelToken).Wait();
                 }
             }, CancelToken);
@@ -253,6 +260,8 @@ namespace TestdocViewer
             {
                 if (disposing)
                 {
+                    EventAggregator.GetEvent<RatingFilterChangedEvent>().Unsubscribe(OnRatingFilterChanged);
+                    EventAggregator.GetEvent<InitializedTestStockEvent>().Unsubscribe(OnInitializedTestStock);
                     if (PollTask != null)
                     {
                         try

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
@@ -41,6 +42,11 @@ namespace TestdocViewer.Tests
                 Ui.WaitFor(() => viewer.ListedIds().SequenceEqual(new long[] { 3, 2, 1 }), "the new test");
                 ViewerSession.Store(Tyre(1, eTestRating.Good));
                 Ui.WaitFor(() => viewer.ListedIds().SequenceEqual(new long[] { 3, 2 }), "the rated test to leave");
+
+                File.WriteAllText(Path.Combine(ViewerSession.DataFolder, "4.xml"), "half written");
+                Thread.Sleep(1000);
+                ViewerSession.Store(Tyre(4));
+                Ui.WaitFor(() => viewer.ListedIds().SequenceEqual(new long[] { 4, 3, 2 }), "the test after a failed poll");
             }
         }
 
@@ -55,6 +61,11 @@ namespace TestdocViewer.Tests
                 ViewerSession.Store(Tyre(1, eTestRating.Good));
                 Thread.Sleep(1000);
                 Assert.Equal(new long[] { 2, 1 }, viewer.ListedIds());
+
+                File.WriteAllText(Path.Combine(ViewerSession.DataFolder, "3.xml"), "half written");
+                Thread.Sleep(1000);
+                ViewerSession.Store(Tyre(3));
+                Ui.WaitFor(() => viewer.ListedIds().SequenceEqual(new long[] { 3, 2, 1 }), "the test after a failed poll");
             }
         }
 
