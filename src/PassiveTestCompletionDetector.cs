@@ -50,6 +50,8 @@ namespace TestdocViewer
                 throw new ArgumentException("ResultListOrder must be RecentFirst");
             }
 
+            // Starts with the filter of the initial list, set without starting a refresh.
+            unratedOnly = Configuration.ShowNonEvalOnly != eShowNonEvalOnlyType.ShowAll;
             UnratedOnlyChanged = false;
         }
 
@@ -91,10 +93,6 @@ namespace TestdocViewer
 
         #region IInitializable Member
 
-        /// <summary>
-        /// The initial-stock and filter subscriptions are not removed in Dispose, so this object
-        /// keeps receiving those events afterwards.
-        /// </summary>
         public IDisposable Initialize()
         {
             EventAggregator.GetEvent<ShowTestEvent>().Subscribe(OnRemoteTestRequest);
@@ -236,6 +234,8 @@ namespace TestdocViewer
                     // Setting disposedValue outside the check keeps a second call harmless.
                     EventAggregator.GetEvent<ShowTestEvent>().Unsubscribe(OnRemoteTestRequest);
                     EventAggregator.GetEvent<ForceEvaluationEvent>().Unsubscribe(OnRemoteTestRequest);
+                    EventAggregator.GetEvent<InitializedTestStockEvent>().Unsubscribe(OnInitializedTestStock);
+                    EventAggregator.GetEvent<RatingFilterChangedEvent>().Unsubscribe(OnRatingFilterChanged);
                 }
             }
             disposedValue = true;

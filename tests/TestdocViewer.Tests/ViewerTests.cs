@@ -76,6 +76,7 @@ namespace TestdocViewer.Tests
             {
                 Ui.WaitFor(() => viewer.ListedIds().Length == 1, "the result list");
                 ViewerSession.Store(Tyre(2));
+                ViewerSession.Store(Tyre(3, eTestRating.Good));
                 Thread.Sleep(1000);
                 Assert.Equal(new long[] { 1 }, viewer.ListedIds());
                 ViewerSession.SendRemoteCommand("HELLO");
