@@ -211,6 +211,7 @@ namespace TestdocViewer
         private void OnPendingChangesChanged(PendingChangesDto pcd)
         {
             HasPendingChanges = pcd.HasChanges;
+            Publish();
         }
 
         private void Publish()
@@ -249,6 +250,11 @@ namespace TestdocViewer
                     active = false;
                 }
 
+                if (s.DisableIfPendingChanges && HasPendingChanges)
+                {
+                    active = false;
+                }
+
                 if (s.DisableIfTestsUnloaded && IsTestUnloaded)
                 {
                     active = false;
@@ -266,7 +272,13 @@ namespace TestdocViewer
 
         public void Dispose()
         {
-            
+            EventAggregator.GetEvent<TestLoadedEvent>().Unsubscribe(OnTestLoaded);
+            EventAggregator.GetEvent<TestsUnloadedEvent>().Unsubscribe(OnTestsUnloaded);
+            EventAggregator.GetEvent<NoTestSelectableEvent>().Unsubscribe(OnNoTestSelectable);
+            EventAggregator.GetEvent<ForceEvaluationActivatedEvent>().Unsubscribe(OnForceEvaluationActivated);
+            EventAggregator.GetEvent<ForceEvaluationDeactivatedEvent>().Unsubscribe(OnForceEvaluationDeactivated);
+            EventAggregator.GetEvent<UserInfoChangedEvent>().Unsubscribe(OnUserInfoChanged);
+            EventAggregator.GetEvent<PendingChangesChangedEvent>().Unsubscribe(OnPendingChangesChanged);
         }
 
         #endregion

@@ -72,6 +72,7 @@ namespace TestdocViewer
 
         private void OnTestLoaded(LoadedTestDto ltd)
         {
+            HasReason = false;
             try
             {
                 var userInfo = AppService.GetUserInfos(ltd.TestId);

@@ -164,10 +164,12 @@ namespace TestdocViewer.Tests
             appService.LoadTest(1);
             Assert.True(state[eToolbarButtonType.Evaluate]);
             Assert.False(state[eToolbarButtonType.ConfirmEvaluation]);
+            Assert.True(state[eToolbarButtonType.DiscardTest]);
 
             appService.SetUserInfo("REASON", "Scratch");
             Assert.False(state[eToolbarButtonType.Evaluate]);
             Assert.True(state[eToolbarButtonType.ConfirmEvaluation]);
+            Assert.False(state[eToolbarButtonType.DiscardTest]);
 
             appService.SetUserInfo("BARCODE", "1234");
             Assert.False(state[eToolbarButtonType.ConfirmEvaluation]);
@@ -195,6 +197,11 @@ namespace TestdocViewer.Tests
             appService.SetUserInfo("REASON", "Scratch");
             Assert.True(validator.IsValidEvaluationBad(out text, out title));
             appService.SetUserInfo("REASON", "");
+            Assert.False(validator.IsValidEvaluationBad(out text, out title));
+
+            appService.SetUserInfo("REASON", "Scratch");
+            ViewerSession.Store(ViewerSession.NewTest(2, eTestRating.NotRated, "BARCODE", "12345678"));
+            appService.LoadTest(2);
             Assert.False(validator.IsValidEvaluationBad(out text, out title));
         }
 
