@@ -28,6 +28,9 @@ public class AutoClosingMessageBox
     // Blocks until the box is closed by the user or by the timer; the timer callback runs on a
     // thread-pool thread meanwhile.
     MessageBox.Show(text, caption);
+
+    // Closed by the user before the timeout: the timer must not close a later window of this caption.
+    _timeoutTimer.Dispose();
   }
 
   /// <summary>
@@ -51,7 +54,7 @@ public class AutoClosingMessageBox
       SendMessage(mbWnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
 
     // One-shot timer: its period is Infinite, so it fires once and is then disposed. If the user
-    // closes the box first, the timer still fires later and finds nothing.
+    // closes the box first, the constructor disposes it before it fires.
     _timeoutTimer.Dispose();
   }
 }
