@@ -3,10 +3,6 @@ using TestdocViewer.Contracts;
 
 namespace TestdocViewer
 {
-    #region Using Directives
-
-    #endregion
-
     /// <summary>
     /// Default rating check: every rating is accepted, and the out text and title stay empty, so
     /// there is nothing to show the user.

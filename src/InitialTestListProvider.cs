@@ -7,10 +7,6 @@ using TestdocViewer.Events;
 
 namespace TestdocViewer
 {
-    #region Using Directives
-
-    #endregion
-
     /// <summary>
     /// Loads the first list of result IDs once and publishes it as InitializedTestStockEvent, which
     /// the detectors pick up to seed their own state.

@@ -8,10 +8,6 @@ using TestdocViewer.Events;
 
 namespace TestdocViewer
 {
-    #region Using Directives
-
-    #endregion
-
     /// <summary>
     /// Refreshes the list only when a test is shown, a rating is forced or the rating filter
     /// changes, never on a timer. Each refresh fetches only the IDs above the highest one seen so

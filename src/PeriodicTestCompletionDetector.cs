@@ -11,10 +11,6 @@ using TestdocViewer.Events;
 
 namespace TestdocViewer
 {
-    #region Using Directives
-
-    #endregion
-
     /// <summary>
     /// Polls the database on a timer and publishes only the IDs newer than the highest one seen.
     /// Newer is judged by ID value, which is why only RecentFirst is allowed.

@@ -11,10 +11,6 @@ using TestdocViewer.Events;
 
 namespace TestdocViewer
 {
-    #region Using Directives
-
-    #endregion
-
     /// <summary>
     /// Polls the full filtered list and publishes the difference from the last list: added and
     /// removed IDs. Because it compares whole sets, all three list orders work.
