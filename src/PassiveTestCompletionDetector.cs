@@ -133,8 +133,8 @@ namespace TestdocViewer
         /// </summary>
         void OnInitializedTestStock(TestStockChangesDto tscd)
         {
-            if (Enumerable.Count(tscd.AddedResults) == 0) LatestTestId = -1;
-            else LatestTestId = Enumerable.Max(tscd.AddedResults);
+            if (tscd.AddedResults.Count() == 0) LatestTestId = -1;
+            else LatestTestId = tscd.AddedResults.Max();
 
             EventAggregator.GetEvent<TestStockChangedEvent>().Publish(new TestStockChangesDto(tscd.AddedResults, new List<long>(), true));
         }
@@ -195,7 +195,7 @@ namespace TestdocViewer
                         UnratedOnlyChanged = false;
 
                         List<long> tids = GetTestIDs().ToList();
-                        LatestTestId = tids.Count > 0 ? Enumerable.Max(tids) : -1;
+                        LatestTestId = tids.Count > 0 ? tids.Max() : -1;
 
                         EventAggregator.GetEvent<TestStockChangedEvent>().Publish(new TestStockChangesDto(tids, new List<long>(), true));
                     }
@@ -204,7 +204,7 @@ namespace TestdocViewer
                         List<long> tids = GetTestIDsGreaterThan().ToList();
                         // An empty fetch keeps the old high mark; otherwise IDs 10, 15 and 12 move
                         // it to 15.
-                        if (tids.Count > 0) LatestTestId = Enumerable.Max(tids);
+                        if (tids.Count > 0) LatestTestId = tids.Max();
 
                         // clear is false, so subscribers append these IDs to their list.
                         EventAggregator.GetEvent<TestStockChangedEvent>().Publish(new TestStockChangesDto(tids, new List<long>(), false));

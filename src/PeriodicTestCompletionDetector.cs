@@ -190,7 +190,7 @@ namespace TestdocViewer
                         UnratedOnlyChanged = false;
 
                         List<long> tids = GetTestIDs().ToList();
-                        LatestTestId = tids.Count > 0 ? Enumerable.Max(tids) : -1;
+                        LatestTestId = tids.Count > 0 ? tids.Max() : -1;
 
                         EventAggregator.GetEvent<TestStockChangedEvent>().Publish(new TestStockChangesDto(tids, new List<long>(), true));
                     }
@@ -199,7 +199,7 @@ namespace TestdocViewer
                         List<long> tids = GetTestIDsGreaterThan().ToList();
                         // Keeping the old mark when nothing new arrives stops the next poll from
                         // falling back to a full reload.
-                        if (tids.Count > 0) LatestTestId = Enumerable.Max(tids);
+                        if (tids.Count > 0) LatestTestId = tids.Max();
 
                         EventAggregator.GetEvent<TestStockChangedEvent>().Publish(new TestStockChangesDto(tids, new List<long>(), false));
                     }

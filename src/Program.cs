@@ -213,7 +213,7 @@ namespace TestdocViewer
                 try
                 {
                     if (LanguageReader != null)
-                        ((IDisposable)LanguageReader).Dispose();
+                        LanguageReader.Dispose();
                 }
                 catch (Exception e)
                 {
@@ -550,13 +550,11 @@ namespace TestdocViewer
             AutoClosingMessageBox.Show("Invio Risusltato a Store Procedure. Attendi responso", "Messaggio Automatico", 3000);
 
             /****Gli eventi vengono formattati per essere passati ad una store procedure */
-            var returned = new Dictionary<string, string>();
-
             /*****costruisco la connectionString con i parametri di DB****/
             Logger.Log.AddInformation("DEBUG: OnResultChange. Creo La Connection String");
 
             /*****formatto i dati dell'evento */
-            returned = eVent.GetData();
+            var returned = eVent.GetData();
 
             /*********definisco la stringa di connessione */
             var ip_address = System.Configuration.ConfigurationManager.AppSettings["ipAddres"];
@@ -575,17 +573,13 @@ namespace TestdocViewer
             // since GetData then adds no "Barcode".
             var barcode = returned["Barcode"];
             //******rappresenta ciò che sarà inviato alla store procedure come paramentro****/
-            var pp_code = ppCode;
-            //******rappresenta ciò che sarà inviato alla store procedure come paramentro****/
-            var mch_code = mchCode;
-            //******rappresenta ciò che sarà inviato alla store procedure come paramentro****/
             var timestamp = DateTime.UtcNow;
             //******rappresenta ciò che sarà inviato alla store procedure come paramentro****/
             var result = returned["Evaluation"];
             //******rappresenta ciò che sarà inviato alla store procedure come paramentro****/
             var resultDetails = returned["Evaluation"] + ". Non ci sono info aggiuntive al momento";
             /**********************LOG DI DEBUG*************************/
-            Logger.Log.AddInformation("DEBUG: Parametri passati =>  Barcode: " + barcode + " TimeStamp: " + timestamp.ToString() + " pp_code: " + pp_code + " mch_code: " + mch_code + " Result: " + result + " ResultDetails: " + resultDetails);
+            Logger.Log.AddInformation("DEBUG: Parametri passati =>  Barcode: " + barcode + " TimeStamp: " + timestamp.ToString() + " pp_code: " + ppCode + " mch_code: " + mchCode + " Result: " + result + " ResultDetails: " + resultDetails);
 
             /*********invio il messaggio alla store procedure */
             using (var unitOfWork = new UnitOfWork(connectionString))
@@ -595,8 +589,8 @@ namespace TestdocViewer
                 {
                     new SqlParameter("@Barcode", barcode),
                     new SqlParameter("@TimeStamp", timestamp),
-                    new SqlParameter("@pp_code",pp_code),
-                    new SqlParameter("@mch_code", mch_code),
+                    new SqlParameter("@pp_code",ppCode),
+                    new SqlParameter("@mch_code", mchCode),
                     new SqlParameter("@Result", result),
                     new SqlParameter("@ResultDetails", resultDetails)
                 };

@@ -186,18 +186,18 @@ namespace TestdocViewer
             var value = uid.Value.ToUpper();
             if (name == "BARCODE")
             {
-                IsBarcodeValid = ((value != "UNKNOWN".ToString()) && (value != string.Empty) &&
+                IsBarcodeValid = ((value != "UNKNOWN") && (value != string.Empty) &&
                                   ((value.Length == 8)||(value.Length==9)));
             }
 
             if (name == "REASON")
             {
-                IsReasonSet = (value != "UNKNOWN".ToString()) && (value != "NONE".ToString()) && (value != string.Empty);
+                IsReasonSet = (value != "UNKNOWN") && (value != "NONE") && (value != string.Empty);
             }
 
             if (name == "EMPLOYEE")
             {
-                IsOperatorSet = (value != "UNKNOWN".ToString()) && (value != "NONE".ToString()) &&
+                IsOperatorSet = (value != "UNKNOWN") && (value != "NONE") &&
                                 (value != string.Empty);
             }
         }

@@ -90,7 +90,7 @@ namespace TestdocViewer
         {
             if (uid.Name == "REASON")
             {
-                HasReason = (uid.Value.ToUpper() != "UNKNOWN".ToString()) && (uid.Value.ToUpper() != "NONE".ToString()) && (uid.Value.ToUpper() != string.Empty);
+                HasReason = (uid.Value.ToUpper() != "UNKNOWN") && (uid.Value.ToUpper() != "NONE") && (uid.Value.ToUpper() != string.Empty);
             }
         }
 
