@@ -510,16 +510,16 @@ namespace TestdocViewer
 
             // Percentage turned into a fraction: 40 gives 0.4, 100 gives 1.0. A non-numeric value
             // gives 1.0; 101 or -1 throws and aborts construction.
-            if (int.TryParse(GetSettingValue("SidewallExpansion"), out int sidewallExpansionMenu))
+            if (int.TryParse(GetSettingValue("SidewallExpansion"), out int sidewallExpansionPercent))
             {
-                if (sidewallExpansionMenu < 0 || sidewallExpansionMenu > 100)
+                if (sidewallExpansionPercent < 0 || sidewallExpansionPercent > 100)
                 {
                     // This overload takes the parameter name, so the text ends up as ParamName and
                     // not as the message.
                     throw new ArgumentOutOfRangeException("SidewallExpansion must be in range [0;100]");
                 }
 
-                SidewallExpansion = sidewallExpansionMenu / 100.0;
+                SidewallExpansion = sidewallExpansionPercent / 100.0;
             }
             else
             {

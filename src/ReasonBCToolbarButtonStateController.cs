@@ -216,10 +216,10 @@ namespace TestdocViewer
 
         private void Publish()
         {
-            var b = new Dictionary<eToolbarButtonType, bool>();
-            foreach (var k in State.Keys)
+            var stateToPublish = new Dictionary<eToolbarButtonType, bool>();
+            foreach (var buttonType in State.Keys)
             {
-                var s = State[k];
+                var s = State[buttonType];
                 bool active = true;
 
                 if (s.DisableIfNoTestLoaded && !this.IsTestLoaded) active = false;
@@ -260,10 +260,10 @@ namespace TestdocViewer
                     active = false;
                 }
 
-                b.Add(k, active);
+                stateToPublish.Add(buttonType, active);
             }
 
-            EventAggregator.GetEvent<ToolbarButtonStateChangedEvent>().Publish(new ToolbarButtonStateDto(b));
+            EventAggregator.GetEvent<ToolbarButtonStateChangedEvent>().Publish(new ToolbarButtonStateDto(stateToPublish));
         }
 
         #endregion
