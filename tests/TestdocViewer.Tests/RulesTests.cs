@@ -17,7 +17,7 @@ using Xunit;
 namespace TestdocViewer.Tests
 {
     /// <summary>
-    /// The rules that the jobs rest on.
+    /// The rules that the viewer's work rests on.
     /// </summary>
     public class RulesTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace TestdocViewer.Tests
 {
     /// <summary>
-    /// The jobs of the viewer, started as Main starts it after the licence check.
+    /// What the viewer does, started as Main starts it after the licence check.
     /// </summary>
     public class ViewerTests
     {
